@@ -1,6 +1,5 @@
 // Stand-in for the VR game's API (namespace FistVR), written from its callers: the game is not served
 // here. Its host, the example, hands the holding hand to m_hand and pulls the hand's trigger.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace FistVR
