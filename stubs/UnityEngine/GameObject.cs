@@ -53,8 +53,9 @@ namespace UnityEngine
         {
             foreach (Component c in components.ToArray())
             {
+                if (!(c is MonoBehaviour)) continue;
                 MethodInfo method = Engine.FindMessage(c.GetType(), methodName);
-                if (c is MonoBehaviour && method != null)
+                if (method != null)
                     method.Invoke(c, method.GetParameters().Length == 1 ? new[] { value } : null);
             }
         }
