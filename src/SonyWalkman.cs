@@ -238,9 +238,12 @@ namespace quataVex
                 }
 
                 // 检查自然结束
-                if (insertedTape.currentTime >= audioSource.clip.length)
+                // Only fast-forward reaches the end here (playback's end is handled above). It stops
+                // once, and does not eject as the Stop button does with the lid open.
+                if (insertedTape.currentTime >= audioSource.clip.length && currentMode == TapeMode.FastForward)
                 {
                     Stop();
+                    pendingEject = false;
                 }
             }
 
@@ -616,7 +619,8 @@ namespace quataVex
                 detectorCollider.enabled = false;
             }
             // insertedTape is cleared later in this method, so when this fires after 1 s the
-            // detector is re-enabled rather than re-polled.
+            // detector is re-enabled rather than re-polled. The insert's polls are cancelled first.
+            CancelInvoke(nameof(ReEnableDetector));
             Invoke(nameof(ReEnableDetector), DetectorReenableDelay);
 
             // 取消强制禁用，使磁带可被重新插入
@@ -646,7 +650,8 @@ namespace quataVex
         }
         /// <summary>
         /// While a tape is still inserted this re-polls every 0.5 s, so after an insert the
-        /// detector stays off until the tape is ejected and the next poll runs.
+        /// detector stays off until the tape is ejected; EjectTape then cancels the polls and
+        /// turns it back on 1 s later.
         /// </summary>
         private void ReEnableDetector()
         {

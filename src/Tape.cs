@@ -70,10 +70,14 @@ namespace quataVex
         public void FastForward(float seconds)
         {
             if (tapeAudio == null) return;
-            // Capped at the clip length; for example 170 s of a 180 s clip plus 30 s gives 180 and
-            // marks the tape finished.
+            // Capped at the clip length; for example 170 s of a 180 s clip plus 30 s gives 180,
+            // marks the tape finished and handles the end prefabs, as Update would.
             currentTime = Mathf.Min(tapeAudio.length, currentTime + seconds);
-            if (currentTime >= tapeAudio.length) isFinished = true;
+            if (currentTime >= tapeAudio.length)
+            {
+                isFinished = true;
+                HandleEndPrefabs();
+            }
         }
 
         public void Rewind(float seconds)

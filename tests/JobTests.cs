@@ -159,6 +159,8 @@ namespace Tests
             GameObject spawned = GameObject.Find("EndPrefab1(Clone)");
             Assert.True(Near(tape1.endSpawnPoints[0].position, spawned.transform.position));
             Assert.Null(walkman.sfxSource.clip);
+            scene.PullTrigger();
+            Assert.True(tape1.isInserted);
         }
 
         [Fact]
@@ -257,6 +259,7 @@ namespace Tests
             tape1.FastForward(5f);
             Assert.Equal(3f, tape1.currentTime);
             Assert.True(tape1.isFinished);
+            Assert.NotNull(GameObject.Find("EndPrefab1(Clone)"));
             Assert.Equal(1f, tape1.GetProgress());
             tape1.Rewind(4f);
             Assert.Equal(0f, tape1.currentTime);

@@ -68,7 +68,9 @@ namespace Tests
             scene.Press(scene.ffButton);
             Assert.Same(walkman.ffSound, walkman.sfxSource.clip);
             Assert.False(WalkmanScene.IsDown(scene.rewButton));
+            scene.PullTrigger();
             scene.Wait(2f);
+            Assert.True(tape1.isInserted);
             Assert.Equal(tape1.tapeAudio.length, tape1.currentTime);
             Assert.False(audio.isPlaying);
             Assert.True(tape1.isFinished);

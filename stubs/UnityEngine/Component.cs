@@ -64,6 +64,11 @@ namespace UnityEngine
         {
             Engine.invokes.Add(new Engine.Pending(this, methodName, Engine.time + time));
         }
+
+        public void CancelInvoke(string methodName)
+        {
+            Engine.invokes.RemoveAll(p => p.owner == this && p.method == methodName);
+        }
     }
 
     /// <summary>
