@@ -341,10 +341,9 @@ namespace quataVex
             bool usedFVR = false;
             try
             {
-                FVRPhysicalObject fvr = insertedTape as FVRPhysicalObject;
-                if (fvr != null)
+                if (insertedTape != null)
                 {
-                    fvr.StoreAndDestroyRigidbody();
+                    insertedTape.StoreAndDestroyRigidbody();
                     usedFVR = true;
                 }
             }
@@ -373,10 +372,9 @@ namespace quataVex
             bool usedFVRParent = false;
             try
             {
-                FVRPhysicalObject fvrObj = insertedTape as FVRPhysicalObject;
-                if (fvrObj != null && tapeSlot != null)
+                if (insertedTape != null && tapeSlot != null)
                 {
-                    fvrObj.SetParentage(tapeSlot);
+                    insertedTape.SetParentage(tapeSlot);
                     usedFVRParent = true;
                 }
             }
@@ -420,10 +418,9 @@ namespace quataVex
             bool usedSetAll = false;
             try
             {
-                FVRPhysicalObject maybe = insertedTape as FVRPhysicalObject;
-                if (maybe != null)
+                if (insertedTape != null)
                 {
-                    maybe.SetAllCollidersToLayer(false, "NoCol");
+                    insertedTape.SetAllCollidersToLayer(false, "NoCol");
                     usedSetAll = true;
                 }
             }
@@ -520,12 +517,11 @@ namespace quataVex
             bool usedFVR = false;
             try
             {
-                FVRPhysicalObject fvr = insertedTape as FVRPhysicalObject;
-                if (fvr != null)
+                if (insertedTape != null)
                 {
-                    fvr.SetParentage(null);
-                    fvr.RecoverRigidbody();
-                    fvr.SetAllCollidersToLayer(false, "Default");
+                    insertedTape.SetParentage(null);
+                    insertedTape.RecoverRigidbody();
+                    insertedTape.SetAllCollidersToLayer(false, "Default");
                     usedFVR = true;
                 }
             }
